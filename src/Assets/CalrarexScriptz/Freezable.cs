@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface Freezable
+{
+    void freeze();
+    void unfreeze();
+    
+}

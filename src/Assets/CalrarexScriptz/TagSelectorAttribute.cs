@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TagSelectorAttribute : PropertyAttribute
+{
+    public bool UseDefaultTagFieldDrawer = false;
+}

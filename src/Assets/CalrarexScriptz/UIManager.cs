@@ -1,0 +1,13 @@
+using UnityEngine;
+using TMPro;
+
+public class UIManager : MonoBehaviour
+{
+
+    public TMP_Text interactionText;
+
+    public void setInteractionText(string text) {
+        interactionText.text = text;
+    }
+
+}

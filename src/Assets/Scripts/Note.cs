@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Note : MonoBehaviour
+{
+    [TextArea (3, 20)]
+    public string note;
+}
