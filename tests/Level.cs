@@ -40,6 +40,31 @@ static class Level
         build?.Invoke();
     }
 
+    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f) =>
+        Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, was {actual}");
+
+    // A networked object with a solid box: a crate, a door, a target.
+    public static GameObject Solid(string name, Vector3 position, string tag = "Untagged", bool body = false)
+    {
+        var g = Make(name, position);
+        g.tag = tag;
+        g.AddComponent<NetworkIdentity>();
+        Box(g, Vector3.one);
+        if (body) g.AddComponent<Rigidbody>();
+        return g;
+    }
+
+    public static OpenDoor Door(string name, Vector3 position)
+    {
+        var g = Solid(name, position);
+        Audio(g);
+        var door = g.AddComponent<OpenDoor>();
+        door.openingAnim = g.AddComponent<Animator>();
+        door.openDoorSound = new AudioClip { name = "open" };
+        door.closeDoorSound = new AudioClip { name = "close" };
+        return door;
+    }
+
     public static GameObject Make(string name, Vector3 position, Transform parent = null)
     {
         var g = new GameObject(name);
