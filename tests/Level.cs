@@ -1,9 +1,6 @@
 using System;
 using Mirror;
-using TMPro;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,13 +8,11 @@ using Xunit;
 // Builds test levels as their scene files would hold them, on the stand-in engine.
 static class Level
 {
-    public const int SensorLayer = 8, TriggerLayer = 9, WallLayer = 10;
-
     // Starts the engine on these scenes, with the project's layer collision matrix.
     public static void Start(params (string, Action)[] scenes)
     {
         Engine.Start(scenes);
-        Physics.IgnoreLayerCollision(SensorLayer, TriggerLayer);
+        Physics.IgnoreLayerCollision(Scenes.SensorLayer, Scenes.TriggerLayer);
     }
 
     // A one-scene level (AllSystems, camera, floor, spawn point, network manager) hosted by Mirror,
@@ -32,116 +27,14 @@ static class Level
 
     public static void Standard(Action build, bool player = true)
     {
-        Systems();
-        Box(Make("Floor", new Vector3(0, -0.5f, 0)), new Vector3(60, 1, 60));
-        Make("SpawnPoint", new Vector3(0, 1, 0)).tag = "SpawnPoint";
-        if (player) Make("NetworkManager", Vector3.zero).AddComponent<BN_NetworkManager>().playerPrefab = PlayerPrefab();
-        else Make("NetworkManager", Vector3.zero).AddComponent<NetworkManager>();
+        Scenes.Systems();
+        Scenes.Box(Scenes.Make("Floor", new Vector3(0, -0.5f, 0)), new Vector3(60, 1, 60));
+        Scenes.Make("SpawnPoint", new Vector3(0, 1, 0)).tag = "SpawnPoint";
+        if (player) Scenes.Make("NetworkManager", Vector3.zero).AddComponent<BN_NetworkManager>().playerPrefab = Scenes.PlayerPrefab();
+        else Scenes.Make("NetworkManager", Vector3.zero).AddComponent<NetworkManager>();
         build?.Invoke();
     }
 
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f) =>
         Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, was {actual}");
-
-    // A networked object with a solid box: a crate, a door, a target.
-    public static GameObject Solid(string name, Vector3 position, string tag = "Untagged", bool body = false)
-    {
-        var g = Make(name, position);
-        g.tag = tag;
-        g.AddComponent<NetworkIdentity>();
-        Box(g, Vector3.one);
-        if (body) g.AddComponent<Rigidbody>();
-        return g;
-    }
-
-    public static OpenDoor Door(string name, Vector3 position)
-    {
-        var g = Solid(name, position);
-        Audio(g);
-        var door = g.AddComponent<OpenDoor>();
-        door.openingAnim = g.AddComponent<Animator>();
-        door.openDoorSound = new AudioClip { name = "open" };
-        door.closeDoorSound = new AudioClip { name = "close" };
-        return door;
-    }
-
-    public static GameObject Make(string name, Vector3 position, Transform parent = null)
-    {
-        var g = new GameObject(name);
-        g.transform.SetParent(parent);
-        g.transform.localPosition = position;
-        return g;
-    }
-
-    public static BoxCollider Box(GameObject g, Vector3 size, bool trigger = false)
-    {
-        var box = g.AddComponent<BoxCollider>();
-        box.size = size;
-        box.isTrigger = trigger;
-        return box;
-    }
-
-    public static AudioSource Audio(GameObject g, float volume = 1)
-    {
-        var source = g.AddComponent<AudioSource>();
-        source.clip = new AudioClip { length = 0.5f };
-        source.volume = volume;
-        return source;
-    }
-
-    public static void Systems()
-    {
-        var systems = new GameObject("AllSystems");
-        systems.AddComponent<CustomEventManager>();
-        var ui = Make("UI", Vector3.zero, systems.transform);
-        ui.tag = "UIManager";
-        ui.AddComponent<UIManager>().interactionText = ui.AddComponent<TMP_Text>();
-        var canvas = Make("EscapeMenuCanvas", Vector3.zero, systems.transform);
-        var menu = canvas.AddComponent<EscapeMenu>();
-        menu.escapeMenu = Make("EscapePanel", Vector3.zero, canvas.transform);
-        menu.settingsMenu = Make("SettingsPanel", Vector3.zero, canvas.transform);
-        menu.settingsMenu.SetActive(false);
-        menu.musicSlider = canvas.AddComponent<Slider>();
-        menu.sfxSlider = canvas.AddComponent<Slider>();
-        var cam = Make("Main Camera", new Vector3(0, 5, -10));
-        cam.tag = "MainCamera";
-        cam.AddComponent<Camera>();
-    }
-
-    // The player prefab as BN_NetworkManager spawns it.
-    public static GameObject PlayerPrefab()
-    {
-        var p = Engine.Prefab("Player");
-        p.tag = "Player";
-        var pc = p.AddComponent<PlayerControl>();
-        var interaction = p.AddComponent<Interaction>();
-        p.AddComponent<KillPlayer>().pc = pc;
-        p.AddComponent<Rigidbody>();
-        Box(p, new Vector3(1, 2, 1));
-        pc.animator = p.AddComponent<Animator>();
-        p.AddComponent<AudioSource>();
-        var sensor = Make("GroundSensor", new Vector3(0, -1, 0), p.transform);
-        sensor.layer = SensorLayer;
-        Box(sensor, new Vector3(0.8f, 0.2f, 0.8f), true);
-        pc.groundSensor = sensor.AddComponent<hitTest>();
-        var cone = Make("InteractionCone", new Vector3(0, 0, 1.5f), p.transform);
-        cone.layer = SensorLayer;
-        Box(cone, new Vector3(1.5f, 1.6f, 2), true);
-        interaction.interactionCone = cone.AddComponent<VolumeTracker>();
-        pc.cameraPosition = interaction.raycastSource = Make("CameraPosition", new Vector3(0, 0.5f, 0), p.transform).transform;
-        pc.particleStart = Make("ParticleStart", new Vector3(0.3f, 0.3f, 0.4f), p.transform).transform;
-        interaction.holdPosition = Make("HoldPosition", new Vector3(0, 0.5f, 1.5f), p.transform).transform;
-        interaction.layermask = 1 << WallLayer;
-        pc.sprintAction = InputActionReference.Create(new InputAction("Sprint"));
-        pc.mainCameraTag = "MainCamera";
-        pc.particlePathObject = Engine.Prefab("ParticlePath").AddComponent<ParticleSystem>();
-        pc.particlesPerDistance = 10;
-        pc.normalSpeed = 4;
-        pc.sprintSpeedAdd = 4;
-        pc.jumpVelocity = 5;
-        pc.cameraSpeed = 6;
-        pc.verticalRotateMax = 80;
-        pc.fireFreezeGun1 = pc.fireFreezeGun2 = pc.fireFreezeGun3 = new AudioClip();
-        return p;
-    }
 }

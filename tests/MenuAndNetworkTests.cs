@@ -29,7 +29,7 @@ public class MenuAndNetworkTests
         GameObject door = null;
         Writer<AddPlayerMessage>.write = null;
         Reader<SceneMessage>.read = null;
-        Engine.Start(("Level", () => door = Level.Make("Door", Vector3.one)));
+        Engine.Start(("Level", () => door = Scenes.Make("Door", Vector3.one)));
         var behaviour = door.AddComponent<OpenDoor>();
         var payload = new ArraySegment<byte>(new byte[] { 9, 8, 7, 6 }, 1, 2);
         RoundTrips((byte)200); RoundTrips((sbyte)-7); RoundTrips('é'); RoundTrips(true);
@@ -64,7 +64,7 @@ public class MenuAndNetworkTests
     [Fact]
     public void MainMenuStartsAndQuits()
     {
-        Engine.Start(("MainMenu", () => Level.Make("Menu", Vector3.zero).AddComponent<MainMenu>()), ("Level1", () => { }));
+        Engine.Start(("MainMenu", () => Scenes.Make("Menu", Vector3.zero).AddComponent<MainMenu>()), ("Level1", () => { }));
         UnityEngine.Object.FindObjectOfType<MainMenu>().startGame();
         Engine.Frame();
         Assert.Equal(("Level1", 1), (SceneManager.GetActiveScene().name, SceneManager.GetActiveScene().buildIndex));
@@ -81,12 +81,12 @@ public class MenuAndNetworkTests
         AudioSource music = null, sfx = null;
         Engine.Start(("Level", () =>
         {
-            Level.Systems();
-            var m = Level.Make("Music", Vector3.zero);
-            music = Level.Audio(m, 0.8f);
+            Scenes.Systems();
+            var m = Scenes.Make("Music", Vector3.zero);
+            music = Scenes.Audio(m, 0.8f);
             m.AddComponent<VolumeHandler>().volumeType = 0;
-            var s = Level.Make("Sfx", Vector3.zero);
-            sfx = Level.Audio(s, 0.6f);
+            var s = Scenes.Make("Sfx", Vector3.zero);
+            sfx = Scenes.Audio(s, 0.6f);
             s.AddComponent<VolumeHandler>().volumeType = 1;
         }));
         Engine.Frame();

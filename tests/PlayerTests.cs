@@ -11,14 +11,14 @@ public class PlayerTests
 {
     static FlyingDrone Drone(string name, Vector3 position)
     {
-        var g = Level.Solid(name, position, "Enemy", true);
+        var g = Scenes.Solid(name, position, "Enemy", true);
         g.GetComponent<Rigidbody>().isKinematic = true;
         g.GetComponent<Rigidbody>().useGravity = false;
         var drone = g.AddComponent<FlyingDrone>();
         drone.waypoints = new Transform[0];
         drone.delayAtWaypointSecs = new float[0];
         drone.animator = g.AddComponent<Animator>();
-        drone.moving = drone.notMoving = drone.startStop = Level.Audio(g);
+        drone.moving = drone.notMoving = drone.startStop = Scenes.Audio(g);
         return drone;
     }
 
@@ -37,7 +37,7 @@ public class PlayerTests
     [Fact]
     public void HostSpawnsPlayersAndRespawnsThemInTheNextScene()
     {
-        Level.Start(("A", () => Level.Standard(() => Level.Make("Spawn2", new Vector3(5, 1, 0)).tag = "SpawnPoint2")),
+        Level.Start(("A", () => Level.Standard(() => Scenes.Make("Spawn2", new Vector3(5, 1, 0)).tag = "SpawnPoint2")),
             ("B", () => Level.Standard(() => GameObject.Find("SpawnPoint").transform.position = new Vector3(-8, 1, 4))));
         NetworkManager.singleton.StartHost();
         var p1 = NetworkClient.localPlayer.gameObject;
@@ -65,7 +65,7 @@ public class PlayerTests
     [Fact]
     public void LocalPlayerWalksLooksSprintsAndJumps()
     {
-        var p = Level.Host(() => Level.Make("Spawn2", new Vector3(10, 1, 0)).tag = "SpawnPoint2");
+        var p = Level.Host(() => Scenes.Make("Spawn2", new Vector3(10, 1, 0)).tag = "SpawnPoint2");
         var remote = NetworkServer.ConnectRemoteClient().identity.gameObject;
         var animator = p.GetComponent<Animator>();
         Engine.Frame(5);
@@ -142,7 +142,7 @@ public class PlayerTests
     public void PlayerPicksUpDropsAndActivates()
     {
         GameObject crate = null;
-        var p = Level.Host(() => crate = Level.Solid("Crate", new Vector3(0, 0.5f, 2), "Pickup", true));
+        var p = Level.Host(() => crate = Scenes.Solid("Crate", new Vector3(0, 0.5f, 2), "Pickup", true));
         Engine.Frame(2);
         Assert.Equal("Press E to interact with Crate.", Text());
 
@@ -167,11 +167,11 @@ public class PlayerTests
         GameObject crate = null;
         var p = Level.Host(() =>
         {
-            door = Level.Door("Door", new Vector3(0, 0.5f, 2));
+            door = Scenes.Door("Door", new Vector3(0, 0.5f, 2));
             door.canPlayerActivate = true;
-            locked = Level.Door("Locked", new Vector3(20, 0.5f, 2));
-            Level.Box(Level.Make("Wall", new Vector3(-20, 1, 1)), new Vector3(2, 3, 0.2f)).gameObject.layer = Level.WallLayer;
-            crate = Level.Solid("Crate", new Vector3(-20, 0.5f, 2), "Pickup", true);
+            locked = Scenes.Door("Locked", new Vector3(20, 0.5f, 2));
+            Scenes.Box(Scenes.Make("Wall", new Vector3(-20, 1, 1)), new Vector3(2, 3, 0.2f)).gameObject.layer = Scenes.WallLayer;
+            crate = Scenes.Solid("Crate", new Vector3(-20, 0.5f, 2), "Pickup", true);
         });
         Engine.Frame();
         InputSystem.Send(p, "Interact");
@@ -196,13 +196,13 @@ public class PlayerTests
         MeshRenderer move = null, follow = null, freeze = null, look = null, other = null;
         MeshRenderer Marker<T>(bool isP1 = true) where T : MonoBehaviour
         {
-            var g = Level.Make(typeof(T).Name, new Vector3(0, -50, 0));
+            var g = Scenes.Make(typeof(T).Name, new Vector3(0, -50, 0));
             g.AddComponent<T>().GetType().GetField("isP1").SetValue(g.GetComponent<T>(), isP1);
             return g.AddComponent<MeshRenderer>();
         }
         var p = Level.Host(() =>
         {
-            Level.Solid("Target", new Vector3(0, 1.5f, 6));
+            Scenes.Solid("Target", new Vector3(0, 1.5f, 6));
             move = Marker<MovePingController>(); follow = Marker<FollowPingController>();
             freeze = Marker<FreezePingController>(); look = Marker<LookPingController>();
             other = Marker<MovePingController>(false);
@@ -231,16 +231,16 @@ public class PlayerTests
         GameObject crate = null;
         Level.Start(("Level", () => Level.Standard(() =>
         {
-            Level.Make("Spawn2", new Vector3(5, 1, 0)).tag = "SpawnPoint2";
-            var goal = Level.Make("Goal", new Vector3(0, 1, 20));
-            goal.layer = Level.TriggerLayer;
-            Level.Box(goal, new Vector3(4, 2, 2), true);
+            Scenes.Make("Spawn2", new Vector3(5, 1, 0)).tag = "SpawnPoint2";
+            var goal = Scenes.Make("Goal", new Vector3(0, 1, 20));
+            goal.layer = Scenes.TriggerLayer;
+            Scenes.Box(goal, new Vector3(4, 2, 2), true);
             goal.AddComponent<GoalPoint>().nextScene = "Level2";
-            var death = Level.Make("Death", new Vector3(0, -20, 0));
-            death.layer = Level.TriggerLayer;
-            Level.Box(death, new Vector3(100, 2, 100), true);
+            var death = Scenes.Make("Death", new Vector3(0, -20, 0));
+            death.layer = Scenes.TriggerLayer;
+            Scenes.Box(death, new Vector3(100, 2, 100), true);
             death.AddComponent<DeathPlane>();
-            crate = Level.Solid("Crate", new Vector3(30, 0.5f, 30), "Pickup", true);
+            crate = Scenes.Solid("Crate", new Vector3(30, 0.5f, 30), "Pickup", true);
         })), ("Level2", () => Level.Standard(null)));
         NetworkManager.singleton.StartHost();
         var p1 = NetworkClient.localPlayer.gameObject;
