@@ -37,4 +37,15 @@ static class Level
 
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f) =>
         Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, was {actual}");
+
+    // What Debug wrote while `act` ran: Log to stdout, or warnings and errors to stderr.
+    public static string Logged(Action act, bool errors = false)
+    {
+        var saved = errors ? Console.Error : Console.Out;
+        var log = new System.IO.StringWriter();
+        if (errors) Console.SetError(log); else Console.SetOut(log);
+        try { act(); }
+        finally { if (errors) Console.SetError(saved); else Console.SetOut(saved); }
+        return log.ToString();
+    }
 }

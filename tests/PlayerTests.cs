@@ -24,15 +24,6 @@ public class PlayerTests
 
     static string Text() => GameObject.FindGameObjectWithTag("UIManager").GetComponent<TMP_Text>().text;
 
-    static string Logged(Action act)
-    {
-        var output = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { act(); } finally { Console.SetOut(output); }
-        return log.ToString();
-    }
-
     // J1: players spawn at SpawnPoint and SpawnPoint2, record their spawn, and spawn again after a scene change.
     [Fact]
     public void HostSpawnsPlayersAndRespawnsThemInTheNextScene()
@@ -133,7 +124,7 @@ public class PlayerTests
 
         InputSystem.Send(p, "Look", new Vector2(15, 0));
         Engine.Frame(60);
-        Assert.Contains("null", Logged(() => InputSystem.Send(p, "Fire")));
+        Assert.Contains("null", Level.Logged(() => InputSystem.Send(p, "Fire")));
         Assert.Equal(2, p.GetComponent<AudioSource>().oneShots.Count);
     }
 
