@@ -9,17 +9,22 @@ using UnityEngine.UI;
 public static class Scenes
 {
     // The layers of the project's collision matrix: the player's sensors pass through goal and death triggers.
-    public const int SensorLayer = 8, TriggerLayer = 9, WallLayer = 10;
+    public const int SensorLayer = 8, TriggerLayer = 9, WallLayer = 10, PlayerLayer = 11;
 
     public static void MainMenu() => Make("Menu", Vector3.zero).AddComponent<MainMenu>();
 
-    public static void Level1()
+    // What every level holds: AllSystems, the player camera, a floor, a spawn point and the network manager.
+    public static void Base()
     {
         Systems();
-        Box(Make("Floor", new Vector3(0, -0.5f, 0)), new Vector3(40, 1, 40));
+        Box(Make("Floor", new Vector3(0, -0.5f, 0)), new Vector3(60, 1, 60));
         Make("SpawnPoint", new Vector3(0, 1, 0)).tag = "SpawnPoint";
         Make("NetworkManager", Vector3.zero).AddComponent<BN_NetworkManager>().playerPrefab = PlayerPrefab();
+    }
 
+    public static void Level1()
+    {
+        Base();
         var door = Door("Door", new Vector3(0, 1.5f, 10));
         var button = Solid("Button", new Vector3(3, 0.5f, 3));
         Audio(button);
@@ -119,6 +124,7 @@ public static class Scenes
     {
         var p = Engine.Prefab("Player");
         p.tag = "Player";
+        p.layer = PlayerLayer;
         var pc = p.AddComponent<PlayerControl>();
         var interaction = p.AddComponent<Interaction>();
         p.AddComponent<KillPlayer>().pc = pc;

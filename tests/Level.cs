@@ -2,6 +2,8 @@ using System;
 using Mirror;
 using UnityEngine;
 using Xunit;
+using static Scenes;
+using static UnityEngine.Engine;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -12,27 +14,29 @@ static class Level
     public static void Start(params (string, Action)[] scenes)
     {
         Engine.Start(scenes);
-        Physics.IgnoreLayerCollision(Scenes.SensorLayer, Scenes.TriggerLayer);
+        Physics.IgnoreLayerCollision(SensorLayer, TriggerLayer);
     }
 
-    // A one-scene level (AllSystems, camera, floor, spawn point, network manager) hosted by Mirror,
-    // with what `build` adds; returns the local player, or null without one.
-    public static GameObject Host(Action build = null, bool player = true)
+    // A one-scene level, the base of every level and what `build` adds, hosted by Mirror; returns the local player.
+    public static GameObject Host(Action build = null)
     {
-        Start(("Level", () => Standard(build, player)));
+        Start(("Level", () => { Base(); build?.Invoke(); }));
         NetworkManager.singleton.StartHost();
-        Engine.Frame();
-        return player ? NetworkClient.localPlayer.gameObject : null;
+        Frame();
+        return NetworkClient.localPlayer.gameObject;
     }
 
-    public static void Standard(Action build, bool player = true)
+    public static FlyingDrone Drone(string name, Vector3 position)
     {
-        Scenes.Systems();
-        Scenes.Box(Scenes.Make("Floor", new Vector3(0, -0.5f, 0)), new Vector3(60, 1, 60));
-        Scenes.Make("SpawnPoint", new Vector3(0, 1, 0)).tag = "SpawnPoint";
-        if (player) Scenes.Make("NetworkManager", Vector3.zero).AddComponent<BN_NetworkManager>().playerPrefab = Scenes.PlayerPrefab();
-        else Scenes.Make("NetworkManager", Vector3.zero).AddComponent<NetworkManager>();
-        build?.Invoke();
+        var g = Solid(name, position, "Enemy", true);
+        g.GetComponent<Rigidbody>().isKinematic = true;
+        g.GetComponent<Rigidbody>().useGravity = false;
+        var drone = g.AddComponent<FlyingDrone>();
+        drone.waypoints = new Transform[0];
+        drone.delayAtWaypointSecs = new float[0];
+        drone.animator = g.AddComponent<Animator>();
+        drone.moving = drone.notMoving = drone.startStop = Audio(g);
+        return drone;
     }
 
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f) =>

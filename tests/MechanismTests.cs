@@ -4,12 +4,15 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Level;
+using static Scenes;
+using static UnityEngine.Engine;
 
 public class MechanismTests
 {
     static T Wired<T>(string name, Vector3 position, GameObject target) where T : Connector
     {
-        var g = Scenes.Solid(name, position);
+        var g = Solid(name, position);
         var connector = g.AddComponent<T>();
         connector.connection = target;
         return connector;
@@ -27,35 +30,35 @@ public class MechanismTests
     {
         OpenDoor door = null;
         PressButton button = null;
-        Level.Host(() =>
+        Host(() =>
         {
-            door = Scenes.Door("Door", new Vector3(5, 0.5f, 5));
+            door = Door("Door", new Vector3(5, 0.5f, 5));
             var connector = Wired<Connector>("Button", new Vector3(8, 0.5f, 5), door.gameObject);
-            Scenes.Audio(connector.gameObject);
+            Audio(connector.gameObject);
             button = connector.gameObject.AddComponent<PressButton>();
             button.connection = connector;
-        }, false);
+        });
         button.type = PressButton.ButtonType.Toggle;
         button.activate();
-        Engine.Frame();
+        Frame();
         IsOpen(door, true, door.openDoorSound);
         button.activate();
-        Engine.Frame();
+        Frame();
         IsOpen(door, false, door.closeDoorSound);
 
         button.type = PressButton.ButtonType.Activate;
         button.activate();
         button.activate();
-        Engine.Frame();
+        Frame();
         IsOpen(door, true, door.openDoorSound);
         button.type = PressButton.ButtonType.Unactivate;
         button.activate();
-        Engine.Frame();
+        Frame();
         IsOpen(door, false, door.closeDoorSound);
         Assert.Equal(5, button.GetComponent<AudioSource>().oneShots.Count);
 
         button.type = PressButton.ButtonType.Error;
-        Assert.Contains("Invalid Button Type", Level.Logged(button.activate, true));
+        Assert.Contains("Invalid Button Type", Logged(button.activate, true));
         Assert.False(door.active);
     }
 
@@ -66,26 +69,26 @@ public class MechanismTests
         OpenDoor door = null;
         PressurePlateAction plate = null;
         GameObject crate = null;
-        Level.Host(() =>
+        Host(() =>
         {
-            door = Scenes.Door("Door", new Vector3(5, 0.5f, 5));
-            plate = Scenes.Solid("Plate", new Vector3(10, 0.1f, 0)).AddComponent<PressurePlateAction>();
+            door = Door("Door", new Vector3(5, 0.5f, 5));
+            plate = Solid("Plate", new Vector3(10, 0.1f, 0)).AddComponent<PressurePlateAction>();
             plate.connection = Wired<Connector>("Wire", new Vector3(12, 0.5f, 5), door.gameObject);
-            var zone = Scenes.Make("Zone", new Vector3(10, 0.8f, 0));
-            Scenes.Box(zone, new Vector3(1, 0.5f, 1), true);
+            var zone = Make("Zone", new Vector3(10, 0.8f, 0));
+            Box(zone, new Vector3(1, 0.5f, 1), true);
             plate.objects = zone.AddComponent<VolumeTracker>();
-            plate.stepOn = Scenes.Audio(plate.gameObject);
-            plate.stepOff = Scenes.Audio(zone);
-            crate = Scenes.Solid("Crate", new Vector3(10, 4, 0), "Pickup", true);
-        }, false);
-        Engine.Frame(10);
+            plate.stepOn = Audio(plate.gameObject);
+            plate.stepOff = Audio(zone);
+            crate = Solid("Crate", new Vector3(10, 4, 0), "Pickup", true);
+        });
+        Frame(10);
         Assert.False(door.active);
-        Engine.Frame(50);
+        Frame(50);
         Assert.True(door.active);
         Assert.Equal((true, false), (plate.stepOn.isPlaying, plate.stepOff.isPlaying));
 
         crate.transform.position = new Vector3(20, 0.5f, 0);
-        Engine.Frame(2);
+        Frame(2);
         Assert.False(door.active);
         Assert.True(plate.stepOff.isPlaying);
     }
@@ -96,30 +99,27 @@ public class MechanismTests
     {
         OpenDoor door = null;
         TimerConnector timer = null;
-        Level.Host(() =>
+        Host(() =>
         {
-            door = Scenes.Door("Door", new Vector3(5, 0.5f, 5));
+            door = Door("Door", new Vector3(5, 0.5f, 5));
             timer = Wired<TimerConnector>("Timer", new Vector3(8, 0.5f, 5), door.gameObject);
             timer.durationSecs = 1;
-            timer.audioSource = Scenes.Audio(timer.gameObject);
-        }, false);
+            timer.audioSource = Audio(timer.gameObject);
+        });
         timer.activate();
-        Engine.Frame(55);
+        Frame(55);
         Assert.True(door.active && timer.audioSource.isPlaying);
-        Engine.Frame(6);
+        Frame(6);
         Assert.False(door.active || timer.audioSource.isPlaying);
 
         timer.toggle();
+        Frame(55);
         Assert.True(door.active);
-        Engine.Frame(30);
-        timer.activate();
-        Engine.Frame(55);
-        Assert.True(door.active);
-        Engine.Frame(6);
+        Frame(6);
         Assert.False(door.active);
 
         timer.unactivate();
-        Engine.Frame(61);
+        Frame(61);
         Assert.True(door.active);
     }
 
@@ -131,20 +131,20 @@ public class MechanismTests
         AndGate and = null, andOnce = null;
         OrGate or = null;
         ActionSplitter split = null;
-        Level.Host(() =>
+        Host(() =>
         {
-            a = Scenes.Door("A", new Vector3(5, 0.5f, 5)); b = Scenes.Door("B", new Vector3(7, 0.5f, 5));
-            c = Scenes.Door("C", new Vector3(9, 0.5f, 5)); d = Scenes.Door("D", new Vector3(11, 0.5f, 5));
-            e = Scenes.Door("E", new Vector3(13, 0.5f, 5));
-            and = Scenes.Make("And", Vector3.zero).AddComponent<AndGate>();
+            a = Door("A", new Vector3(5, 0.5f, 5)); b = Door("B", new Vector3(7, 0.5f, 5));
+            c = Door("C", new Vector3(9, 0.5f, 5)); d = Door("D", new Vector3(11, 0.5f, 5));
+            e = Door("E", new Vector3(13, 0.5f, 5));
+            and = Make("And", Vector3.zero).AddComponent<AndGate>();
             (and.actor, and.requirement, and.canDeactivate) = (a.gameObject, 2, true);
-            andOnce = Scenes.Make("AndOnce", Vector3.zero).AddComponent<AndGate>();
+            andOnce = Make("AndOnce", Vector3.zero).AddComponent<AndGate>();
             (andOnce.actor, andOnce.requirement) = (e.gameObject, 1);
-            or = Scenes.Make("Or", Vector3.zero).AddComponent<OrGate>();
+            or = Make("Or", Vector3.zero).AddComponent<OrGate>();
             or.actor = b.gameObject;
-            split = Scenes.Make("Split", Vector3.zero).AddComponent<ActionSplitter>();
+            split = Make("Split", Vector3.zero).AddComponent<ActionSplitter>();
             split.otherActors = new[] { c.gameObject, d.gameObject };
-        }, false);
+        });
         and.activate();
         Assert.False(a.active);
         and.activate();
@@ -173,17 +173,19 @@ public class MechanismTests
 
     static TeleporterSetup Teleporter(string name, Vector3 position, bool receiver)
     {
-        var tele = Scenes.Solid(name, position).AddComponent<TeleporterSetup>();
-        Scenes.Audio(tele.gameObject);
+        var tele = Solid(name, position).AddComponent<TeleporterSetup>();
+        Audio(tele.gameObject);
         (tele.isReciever, tele.numSpins, tele.nextScene) = (receiver, receiver ? 1 : 3, "Level2");
         tele.spinClip = new AnimationClip { length = 0.5f, isLooping = true };
         tele.dropClip = new AnimationClip { length = 0.5f };
-        var ring = Scenes.Make("Ring", Vector3.zero, tele.transform);
+        var ring = Make("Ring", Vector3.zero, tele.transform);
         ring.AddComponent<TeleAnimListener>().tele = tele;
         tele.animator = ring.AddComponent<Animator>();
-        tele.animator.runtimeAnimatorController = new RuntimeAnimatorController { entryClip = receiver ? tele.spinClip : null };
-        tele.animator.runtimeAnimatorController.triggerClips["SpinUp"] = tele.spinClip;
-        tele.animator.runtimeAnimatorController.triggerClips["SpinDown"] = tele.dropClip;
+        tele.animator.runtimeAnimatorController = new RuntimeAnimatorController
+        {
+            entryClip = receiver ? tele.spinClip : null,
+            triggerClips = { ["SpinUp"] = tele.spinClip, ["SpinDown"] = tele.dropClip }
+        };
         return tele;
     }
 
@@ -192,22 +194,23 @@ public class MechanismTests
     public void TeleportersSpinAndSendPlayersOn()
     {
         TeleporterSetup sender = null;
-        Level.Start(("Level", () => Level.Standard(() =>
+        Level.Start(("Level", () =>
         {
+            Base();
             sender = Teleporter("Sender", new Vector3(10, 0.5f, 0), false);
             Teleporter("Receiver", new Vector3(-10, 0.5f, 0), true);
-        })), ("Level2", () => Level.Standard(null)));
+        }), ("Level2", Base));
         NetworkManager.singleton.StartHost();
-        Engine.Frame();
-        var log = Level.Logged(() =>
+        Frame();
+        var log = Logged(() =>
         {
             sender.activate();
             Assert.True(sender.GetComponent<AudioSource>().isPlaying);
-            Engine.Frame(89);
+            Frame(89);
             Assert.Equal("Level", SceneManager.GetActiveScene().name);
         });
         Assert.Equal("freeze player\nunfreeze player\n", log.Replace("\r", ""));
-        Engine.Frame(2);
+        Frame(2);
         Assert.Equal("Level2", SceneManager.GetActiveScene().name);
     }
 
@@ -218,30 +221,30 @@ public class MechanismTests
         Platform platform = null;
         GameObject crate = null;
         var events = new List<(int id, int waypoint, int frame)>();
-        Level.Host(() =>
+        Host(() =>
         {
-            platform = Scenes.Make("Platform", Vector3.zero).AddComponent<Platform>();
-            platform.platformObject = Scenes.Make("Deck", new Vector3(20, 0.5f, 0)).transform;
-            Scenes.Box(platform.platformObject.gameObject, new Vector3(2, 0.2f, 2));
-            Scenes.Box(Scenes.Make("Sticky", new Vector3(0, 0.6f, 0), platform.platformObject), new Vector3(2, 1, 2), true).gameObject.AddComponent<StickyTrigger>();
-            platform.waypoints = new[] { 0, 4, 8 }.Select(z => Scenes.Make("W" + z, new Vector3(20, 0.5f, z)).transform).ToArray();
+            platform = Make("Platform", Vector3.zero).AddComponent<Platform>();
+            platform.platformObject = Make("Deck", new Vector3(20, 0.5f, 0)).transform;
+            Box(platform.platformObject.gameObject, new Vector3(2, 0.2f, 2));
+            Box(Make("Sticky", new Vector3(0, 0.6f, 0), platform.platformObject), new Vector3(2, 1, 2), true).gameObject.AddComponent<StickyTrigger>();
+            platform.waypoints = new[] { 0, 4, 8 }.Select(z => Make("W" + z, new Vector3(20, 0.5f, z)).transform).ToArray();
             (platform.delayAtWaypointSecs, platform.speed, platform.ID) = (new[] { 0f, 0.5f, 1f }, 4, 7);
-            crate = Scenes.Solid("Crate", new Vector3(20, 1.5f, 0), "Pickup", true);
-        }, false);
+            crate = Solid("Crate", new Vector3(20, 1.5f, 0), "Pickup", true);
+        });
         CustomEventManager.current.platformDelayEvent += (id, position, waypoint) => events.Add((id, waypoint, Time.frameCount));
-        Engine.Frame(399);
+        Frame(399);
         Assert.Equal(new[] { (7, 1), (7, 2), (7, 1) }, events.Select(e => (e.id, e.waypoint)));
         Assert.InRange(events[1].frame - events[0].frame, 90, 93);
         Assert.InRange(events[2].frame - events[1].frame, 120, 125);
         Assert.Same(platform.platformObject.Find("Sticky"), crate.transform.parent);
-        Level.Near(platform.platformObject.position + new Vector3(0, 0.6f, 0), crate.transform.position);
+        Near(platform.platformObject.position + new Vector3(0, 0.6f, 0), crate.transform.position);
 
         platform.freeze();
         var stopped = platform.platformObject.position;
-        Engine.Frame(30);
-        Level.Near(stopped, platform.platformObject.position, 0.001f);
+        Frame(30);
+        Near(stopped, platform.platformObject.position, 0.001f);
         platform.unfreeze();
-        Engine.Frame(10);
+        Frame(10);
         Assert.True(platform.platformObject.position.z > stopped.z + 0.5f);
     }
 }

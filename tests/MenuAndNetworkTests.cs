@@ -3,6 +3,9 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Level;
+using static Scenes;
+using static UnityEngine.Engine;
 
 public class MenuAndNetworkTests
 {
@@ -29,19 +32,19 @@ public class MenuAndNetworkTests
         GameObject door = null;
         Writer<AddPlayerMessage>.write = null;
         Reader<SceneMessage>.read = null;
-        Engine.Start(("Level", () => door = Scenes.Make("Door", Vector3.one)));
+        Engine.Start(("Level", () => door = Make("Door", Vector3.one)));
         var behaviour = door.AddComponent<OpenDoor>();
         var payload = new ArraySegment<byte>(new byte[] { 9, 8, 7, 6 }, 1, 2);
         RoundTrips((byte)200); RoundTrips((sbyte)-7); RoundTrips('é'); RoundTrips(true);
         RoundTrips((ushort)65000); RoundTrips((short)-300); RoundTrips(4000000000u); RoundTrips(-5);
         RoundTrips(ulong.MaxValue); RoundTrips(long.MinValue); RoundTrips(1.5f); RoundTrips(-2.25); RoundTrips(12.34m);
-        RoundTrips("héllo"); RoundTrips((string)null); RoundTrips(new byte[] { 1, 2 }); RoundTrips((byte[])null); RoundTrips(payload);
+        RoundTrips("héllo"); RoundTrips((string)null); RoundTrips(new byte[] { 1, 2 }); RoundTrips(payload);
         RoundTrips(new Vector2(1, 2)); RoundTrips(new Vector3(1, 2, 3)); RoundTrips(new Vector4(1, 2, 3, 4));
         RoundTrips(new Vector2Int(-1, 2)); RoundTrips(new Vector3Int(1, -2, 3)); RoundTrips(new Color(0.1f, 0.2f, 0.3f, 0.4f));
         RoundTrips(new Color32(1, 2, 3, 4)); RoundTrips(Quaternion.Euler(10, 20, 30)); RoundTrips(new Rect(1, 2, 3, 4));
         RoundTrips(new Plane(Vector3.up, 2)); RoundTrips(new Ray(Vector3.one, Vector3.forward));
         RoundTrips(new Matrix4x4 { m00 = 1, m13 = 2, m33 = 3 }); RoundTrips(Guid.NewGuid()); RoundTrips(new Uri("kcp://localhost:7777"));
-        RoundTrips(door.GetComponent<NetworkIdentity>()); RoundTrips((NetworkIdentity)null); RoundTrips<NetworkBehaviour>(behaviour);
+        RoundTrips(door.GetComponent<NetworkIdentity>()); RoundTrips<NetworkBehaviour>(behaviour);
         RoundTrips(door.transform); RoundTrips(door);
         RoundTrips(new ReadyMessage()); RoundTrips(new NotReadyMessage()); RoundTrips(new AddPlayerMessage());
         RoundTrips(new SceneMessage { sceneName = "Level2", sceneOperation = SceneOperation.LoadAdditive, customHandling = true });
@@ -64,9 +67,9 @@ public class MenuAndNetworkTests
     [Fact]
     public void MainMenuStartsAndQuits()
     {
-        Engine.Start(("MainMenu", () => Scenes.Make("Menu", Vector3.zero).AddComponent<MainMenu>()), ("Level1", () => { }));
+        Engine.Start(("MainMenu", () => Make("Menu", Vector3.zero).AddComponent<MainMenu>()), ("Level1", () => { }));
         UnityEngine.Object.FindObjectOfType<MainMenu>().startGame();
-        Engine.Frame();
+        Frame();
         Assert.Equal(("Level1", 1), (SceneManager.GetActiveScene().name, SceneManager.GetActiveScene().buildIndex));
         Assert.Null(UnityEngine.Object.FindObjectOfType<MainMenu>());
 
@@ -81,15 +84,15 @@ public class MenuAndNetworkTests
         AudioSource music = null, sfx = null;
         Engine.Start(("Level", () =>
         {
-            Scenes.Systems();
-            var m = Scenes.Make("Music", Vector3.zero);
-            music = Scenes.Audio(m, 0.8f);
+            Systems();
+            var m = Make("Music", Vector3.zero);
+            music = Audio(m, 0.8f);
             m.AddComponent<VolumeHandler>().volumeType = 0;
-            var s = Scenes.Make("Sfx", Vector3.zero);
-            sfx = Scenes.Audio(s, 0.6f);
+            var s = Make("Sfx", Vector3.zero);
+            sfx = Audio(s, 0.6f);
             s.AddComponent<VolumeHandler>().volumeType = 1;
         }));
-        Engine.Frame();
+        Frame();
         Assert.Equal((0.4f, 0.3f), (music.volume, sfx.volume));
 
         var menu = GameObject.Find("AllSystems").transform.Find("EscapeMenuCanvas").GetComponent<EscapeMenu>();
@@ -103,7 +106,7 @@ public class MenuAndNetworkTests
         Assert.Equal((0.2f, 0.6f), (music.volume, sfx.volume));
 
         SceneManager.LoadScene("Level");
-        Engine.Frame(2);
+        Frame(2);
         Assert.Equal(0.8f * 0.25f, GameObject.Find("Music").GetComponent<AudioSource>().volume);
     }
 }

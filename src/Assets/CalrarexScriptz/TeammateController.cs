@@ -107,6 +107,7 @@ public class TeammateController : MonoBehaviour
                 if (ID == platTrig.PlatformIDs[platTrig.PlatformIDs.Length-1]) {
                     if (currentWaypoint == platTrig.getOffWaypoints[platTrig.getOffWaypoints.Length-1]) {
                         GetComponent<Rigidbody>().MovePosition(platTrig.goalTrigger.transform.position);
+                        currentPlat++;
                         return;
                     }
                 }
@@ -116,6 +117,7 @@ public class TeammateController : MonoBehaviour
                     if (platPosition.y-transform.position.y <= 2 && platPosition.y-transform.position.y >= -4 || (platPosition - transform.position).magnitude <= 6) {
                         GetComponent<Rigidbody>().MovePosition(new Vector3(platPosition.x, transform.position.y, platPosition.z));
                         targetPlatOutOfSync = false;
+                        currentPlat++;
 
                     } else {
                         if (targetPlatOutOfSync == false) {

@@ -4,7 +4,7 @@ using UnityEngine;
 //      + Describes a gameobject that will trigger one or multiple platforms
 //      + Holds the platform IDs and the waypoints with which
 //        they are influenced by
-public class PlatformTrigger
+public class PlatformTrigger : MonoBehaviour
 {
     public GameObject goalTrigger;
 
