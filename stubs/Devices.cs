@@ -47,11 +47,9 @@ namespace UnityEngine
         }
 
         public void SetFloat(int id, float value) => parameters[id] = value;
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
         public float GetFloat(string name) => parameters.TryGetValue(StringToHash(name), out var v) ? (float)v : 0;
         public bool GetBool(string name) => parameters.TryGetValue(StringToHash(name), out var v) && (bool)v;
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 
         public void SetTrigger(int id)
         {
@@ -136,8 +134,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem system;
             internal EmissionModule(ParticleSystem system) { this.system = system; }
-            public Burst GetBurst(int index) => system.bursts[index];
-
             public void SetBurst(int index, Burst burst)
             {
                 if (index >= system.bursts.Length) Array.Resize(ref system.bursts, index + 1);
@@ -167,7 +163,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[0];
-        public int positionCount => positions.Length;
         public void SetPositions(Vector3[] positions) => this.positions = (Vector3[])positions.Clone();
         public Vector3 GetPosition(int index) => positions[index];
     }
@@ -197,8 +192,8 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public float speed = 3.5f;
-        public bool hasPath { get; private set; }
-        public Vector3 destination { get; private set; }
+        bool hasPath;
+        Vector3 destination;
 
         public bool SetDestination(Vector3 target)
         {

@@ -174,7 +174,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static int sceneCountInBuildSettings => Engine.sceneCount;
         public static Scene GetActiveScene() => Engine.activeScene;
         public static void LoadScene(string sceneName) => LoadScene(Engine.IndexOf(sceneName));
 
