@@ -49,10 +49,10 @@ namespace UnityEngine
         {
             Time.frameCount++;
             foreach (var b in Behaviours())
-                if (!b.started && b.enabled && b.gameObject.live && !b.destroyed) { b.started = true; b.Starting(); Call(b, "Start"); }
-            foreach (var b in Behaviours()) if (Usable(b)) Call(b, "FixedUpdate");
+                if (!b.started && Usable(b)) { b.started = true; b.Starting(); Call(b, "Start"); }
+            foreach (var b in Behaviours()) if (b.started && Usable(b)) Call(b, "FixedUpdate");
             Physics.Simulate(Time.deltaTime);
-            foreach (var b in Behaviours()) if (Usable(b)) Call(b, "Update");
+            foreach (var b in Behaviours()) if (b.started && Usable(b)) Call(b, "Update");
             foreach (var c in Live().ToList()) if (c.gameObject.live) c.Tick();
             Time.time += Time.deltaTime;
             if (pendingScene >= 0)
@@ -64,7 +64,7 @@ namespace UnityEngine
         }
 
         static List<MonoBehaviour> Behaviours() => Live().OfType<MonoBehaviour>().ToList();
-        static bool Usable(MonoBehaviour b) => b.started && b.enabled && b.gameObject.live && !b.destroyed;
+        static bool Usable(MonoBehaviour b) => b.enabled && b.gameObject.live && !b.destroyed;
         internal static IEnumerable<Component> Live() => GameObject.all.Where(g => g.live).SelectMany(g => g.components);
 
         static void Load(int index)

@@ -39,7 +39,7 @@ namespace UnityEngine
                 root.transform.position = place.Value.Item1;
                 root.transform.rotation = place.Value.Item2;
             }
-            foreach (var pair in map.ToList())
+            foreach (var pair in map)
                 if (pair.Key is Component from && !(from is Transform))
                     for (var t = from.GetType(); t != typeof(Component); t = t.BaseType)
                         foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
