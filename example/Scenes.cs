@@ -112,8 +112,8 @@ public static class Scenes
         menu.escapeMenu = Make("EscapePanel", Vector3.zero, canvas.transform);
         menu.settingsMenu = Make("SettingsPanel", Vector3.zero, canvas.transform);
         menu.settingsMenu.SetActive(false);
-        menu.musicSlider = canvas.AddComponent<Slider>();
-        menu.sfxSlider = canvas.AddComponent<Slider>();
+        menu.musicSlider = Make("MusicSlider", Vector3.zero, menu.settingsMenu.transform).AddComponent<Slider>();
+        menu.sfxSlider = Make("SfxSlider", Vector3.zero, menu.settingsMenu.transform).AddComponent<Slider>();
         var cam = Make("Main Camera", new Vector3(0, 5, -10));
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();

@@ -26,6 +26,7 @@ namespace UnityEngine
             PlayerPrefs.floats.Clear();
             InputSystem.InputAction.values.Clear();
             SceneManager.Reset();
+            pendingScene = -1;
             Cursor.lockState = CursorLockMode.None;
             Time.time = 0;
             Time.frameCount = 0;
@@ -48,6 +49,12 @@ namespace UnityEngine
         static void Step()
         {
             Time.frameCount++;
+            if (pendingScene >= 0)
+            {
+                int index = pendingScene;
+                pendingScene = -1;
+                Load(index);
+            }
             foreach (var b in Behaviours())
                 if (!b.started && Usable(b)) { b.started = true; b.Starting(); Call(b, "Start"); }
             foreach (var b in Behaviours()) if (b.started && Usable(b)) Call(b, "FixedUpdate");
@@ -55,12 +62,6 @@ namespace UnityEngine
             foreach (var b in Behaviours()) if (b.started && Usable(b)) Call(b, "Update");
             foreach (var c in Live().ToList()) if (c.gameObject.live) c.Tick();
             Time.time += Time.deltaTime;
-            if (pendingScene >= 0)
-            {
-                int index = pendingScene;
-                pendingScene = -1;
-                Load(index);
-            }
         }
 
         static List<MonoBehaviour> Behaviours() => Live().OfType<MonoBehaviour>().ToList();
@@ -170,7 +171,7 @@ namespace UnityEngine.SceneManagement
 
     public enum LoadSceneMode { Single, Additive }
 
-    // Loads take effect at the end of the frame, as Unity's LoadScene does.
+    // Loads take effect at the start of the next frame, as Unity's LoadScene does.
     public static class SceneManager
     {
         public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;

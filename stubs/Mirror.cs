@@ -120,6 +120,7 @@ namespace Mirror
     {
         public static NetworkManager singleton;
         public GameObject playerPrefab;
+        string loadingSceneName;
 
         public int numPlayers => NetworkServer.connections.Values.Count(c => c.identity != null);
 
@@ -135,7 +136,7 @@ namespace Mirror
             NetworkServer.active = true;
             OnStartServer();
             NetworkClient.active = true;
-            SceneManager.sceneLoaded += (scene, mode) => AddPlayers();
+            SceneManager.sceneLoaded += (scene, mode) => AddPlayers(scene);
             NetworkClient.connection = new NetworkConnection(0);
             NetworkServer.Join(NetworkClient.connection);
         }
@@ -147,12 +148,16 @@ namespace Mirror
         public virtual void ServerChangeScene(string newSceneName)
         {
             OnServerChangeScene(newSceneName);
+            loadingSceneName = newSceneName;
             foreach (var conn in NetworkServer.connections.Values.ToList())
                 conn.Send(new SceneMessage { sceneName = newSceneName });
         }
 
-        void AddPlayers()
+        // Players are added again only after a scene change that the server made, not after a plain LoadScene.
+        void AddPlayers(Scene scene)
         {
+            if (scene.name != loadingSceneName) return;
+            loadingSceneName = null;
             foreach (var conn in NetworkServer.connections.Values.ToList())
                 conn.SendToServer(new AddPlayerMessage());
         }

@@ -35,6 +35,7 @@ public class PlayerTests
         NetworkManager.singleton.ServerChangeScene("B");
         Frame();
         Assert.Equal("B", SceneManager.GetActiveScene().name);
+        NetworkClient.localPlayer.GetComponent<KillPlayer>().kill();
         Near(new Vector3(-8, 1, 4), NetworkClient.localPlayer.transform.position);
         Near(new Vector3(-8, 1, 4), NetworkServer.connections[1].identity.transform.position);
         Assert.Equal(2, NetworkManager.singleton.numPlayers);
@@ -236,16 +237,20 @@ public class PlayerTests
         Frame(5);
         Assert.Equal("Level", SceneManager.GetActiveScene().name);
         p2.transform.position = new Vector3(1, 1, 20);
-        Frame();
+        Frame(2);
         Assert.Equal("Level2", SceneManager.GetActiveScene().name);
         Assert.Equal(2, NetworkManager.singleton.numPlayers);
     }
 
-    // J18: the menu input opens and closes the escape menu, except in the MainMenu scene.
+    // J18: the menu input opens and closes the escape menu, except in the MainMenu scene; Return to menu while hosting.
     [Fact]
     public void MenuInputTogglesTheEscapeMenuOutsideTheMainMenu()
     {
-        var p = Host();
+        Level.Start(("MainMenu", Scenes.MainMenu), ("Level1", Base));
+        SceneManager.LoadScene(1);
+        Frame();
+        NetworkManager.singleton.StartHost();
+        var p = NetworkClient.localPlayer.gameObject;
         var menu = GameObject.Find("AllSystems").transform.Find("EscapeMenuCanvas").gameObject;
         Frame();
         Assert.False(menu.activeSelf);
@@ -253,6 +258,9 @@ public class PlayerTests
         Assert.True(menu.activeSelf);
         Send(p, "OpenCloseMenu");
         Assert.False(menu.activeSelf);
+        menu.GetComponent<EscapeMenu>().returnToMenu();
+        Frame();
+        Assert.Equal(("MainMenu", 0), (SceneManager.GetActiveScene().name, NetworkManager.singleton.numPlayers));
 
         Level.Start(("MainMenu", Base));
         NetworkManager.singleton.StartHost();
