@@ -65,7 +65,9 @@ namespace UnityEngine
         }
 
         static List<MonoBehaviour> Behaviours() => Live().OfType<MonoBehaviour>().ToList();
-        static bool Usable(MonoBehaviour b) => b.enabled && b.gameObject.live && !b.destroyed;
+        // A scene's networked object stays disabled until the server spawns it, as in Mirror.
+        static bool Usable(MonoBehaviour b) =>
+            b.enabled && b.gameObject.live && !b.destroyed && (Mirror.NetworkServer.active || b.GetComponent<Mirror.NetworkIdentity>() == null);
         internal static IEnumerable<Component> Live() => GameObject.all.Where(g => g.live).SelectMany(g => g.components);
 
         static void Load(int index)

@@ -17,10 +17,12 @@ static class Level
         Physics.IgnoreLayerCollision(SensorLayer, TriggerLayer);
     }
 
-    // A one-scene level, the base of every level and what `build` adds, hosted by Mirror; returns the local player.
+    // A one-scene level, the base of every level and what `build` adds, hosted by Mirror after its first frame
+    // as the start does; returns the local player.
     public static GameObject Host(Action build = null)
     {
         Start(("Level", () => { Base(); build?.Invoke(); }));
+        Frame();
         NetworkManager.singleton.StartHost();
         Frame();
         return NetworkClient.localPlayer.gameObject;

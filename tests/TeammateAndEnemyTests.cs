@@ -236,7 +236,7 @@ public class TeammateAndEnemyTests
             turret.shootingCone = Place<VolumeTracker>("Shoot", Vector3.zero, turret.transform);
             Box(turret.shootingCone.gameObject, new Vector3(2, 2, 2), true);
         });
-        Frame(14);
+        Frame(13);
         Assert.Equal(22.5f, turret.transform.eulerAngles.y, 0);
         Frame(30);
         Assert.Equal(45, turret.transform.eulerAngles.y, 1);
