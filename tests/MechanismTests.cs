@@ -28,16 +28,18 @@ public class MechanismTests
     [Fact]
     public void ButtonsWorkDoorsThroughConnectors()
     {
-        OpenDoor door = null;
+        OpenDoor door = null, open = null;
         PressButton button = null;
         Host(() =>
         {
             door = Door("Door", new Vector3(5, 0.5f, 5));
+            (open = Door("Open", new Vector3(5, 0.5f, 9))).active = true;
             var connector = Wired<Connector>("Button", new Vector3(8, 0.5f, 5), door.gameObject);
             Audio(connector.gameObject);
             button = connector.gameObject.AddComponent<PressButton>();
             button.connection = connector;
         });
+        IsOpen(open, true, open.openDoorSound);
         button.type = PressButton.ButtonType.Toggle;
         button.activate();
         Frame();
@@ -121,6 +123,9 @@ public class MechanismTests
         timer.unactivate();
         Frame(61);
         Assert.True(door.active);
+        timer.unactivate();
+        timer.activate();
+        Assert.True(door.active);
     }
 
     // J8: AND fires at its requirement and unfires below it, OR at the first and back at none; a splitter passes all on.
@@ -171,13 +176,14 @@ public class MechanismTests
         Assert.False(c.active || d.active);
     }
 
-    static TeleporterSetup Teleporter(string name, Vector3 position, bool receiver)
+    static TeleporterSetup Teleporter(string name, Vector3 position, TeleporterSetup sender = null)
     {
+        bool receiver = sender != null;
         var tele = Solid(name, position).AddComponent<TeleporterSetup>();
         Audio(tele.gameObject);
         (tele.isReciever, tele.numSpins, tele.nextScene) = (receiver, receiver ? 1 : 3, "Level2");
-        tele.spinClip = new AnimationClip { length = 0.5f, isLooping = true };
-        tele.dropClip = new AnimationClip { length = 0.5f };
+        tele.spinClip = sender?.spinClip ?? new AnimationClip { length = 0.5f, isLooping = true };
+        tele.dropClip = sender?.dropClip ?? new AnimationClip { length = 0.5f };
         var ring = Make("Ring", Vector3.zero, tele.transform);
         ring.AddComponent<TeleAnimListener>().tele = tele;
         tele.animator = ring.AddComponent<Animator>();
@@ -189,7 +195,7 @@ public class MechanismTests
         return tele;
     }
 
-    // J9: a sender spins up numSpins times and changes scene; a receiver spins down and calls endListener.
+    // J9: a sender spins up numSpins times and changes scene; a receiver, sharing its clips, spins down and calls endListener.
     [Fact]
     public void TeleportersSpinAndSendPlayersOn()
     {
@@ -197,8 +203,8 @@ public class MechanismTests
         Level.Start(("Level", () =>
         {
             Base();
-            sender = Teleporter("Sender", new Vector3(10, 0.5f, 0), false);
-            Teleporter("Receiver", new Vector3(-10, 0.5f, 0), true);
+            sender = Teleporter("Sender", new Vector3(10, 0.5f, 0));
+            Teleporter("Receiver", new Vector3(-10, 0.5f, 0), sender);
         }), ("Level2", Base));
         NetworkManager.singleton.StartHost();
         Frame();

@@ -28,10 +28,6 @@ public class PlayerTests
         Assert.Equal((true, false), (p1.GetComponent<PlayerControl>().isLocalPlayer, p2.GetComponent<PlayerControl>().isLocalPlayer));
 
         Frame();
-        p1.transform.position = new Vector3(3, 1, 3);
-        p1.GetComponent<KillPlayer>().kill();
-        Near(new Vector3(0, 1, 0), p1.transform.position);
-
         NetworkManager.singleton.ServerChangeScene("B");
         Frame();
         Assert.Equal("B", SceneManager.GetActiveScene().name);
@@ -200,6 +196,11 @@ public class PlayerTests
         Assert.Equal((false, false, false, true), (move.enabled, freeze.enabled, look.enabled, follow.enabled));
         Assert.Equal(-50, other.transform.position.y);
         Assert.True(other.enabled);
+
+        Send(p, "Look", new Vector2(15, 0));
+        Frame(60);
+        Send(p, "MovePing");
+        Assert.False(move.enabled);
     }
 
     // J17: the goal waits for every player before the next scene; the death plane respawns players and removes the rest.
@@ -235,6 +236,10 @@ public class PlayerTests
 
         p1.transform.position = new Vector3(0, 1, 20);
         Frame(5);
+        p1.transform.position = new Vector3(0, 1, 10);
+        Frame();
+        p1.transform.position = new Vector3(0, 1, 20);
+        Frame(2);
         Assert.Equal("Level", SceneManager.GetActiveScene().name);
         p2.transform.position = new Vector3(1, 1, 20);
         Frame(2);

@@ -186,12 +186,15 @@ public class TeammateAndEnemyTests
         Host(() =>
         {
             fly = Drone("Fly", new Vector3(10, 3, 0));
-            (fly.waypoints, fly.delayAtWaypointSecs, fly.speed, fly.volume) = (Waypoints(10, 3), new[] { 0.5f, 0.5f, 0.5f }, 4, 0.7f);
+            (fly.waypoints, fly.delayAtWaypointSecs, fly.speed, fly.volume) = (Waypoints(10, 3), new[] { 0.5f, 0.25f, 0.75f }, 4, 0.7f);
             tank = Solid("Tank", new Vector3(-10, 0.5f, 0)).AddComponent<TankDrone>();
-            (tank.waypoints, tank.delayAtWaypointSecs, tank.speed, tank.volume) = (Waypoints(-10, 0.5f), new[] { 0.5f, 0.5f, 0.5f }, 4, 0.7f);
+            (tank.waypoints, tank.delayAtWaypointSecs, tank.speed, tank.volume) = (Waypoints(-10, 0.5f), fly.delayAtWaypointSecs, 4, 0.7f);
             tank.moving = tank.rotating = tank.notMoving = tank.startStop = Audio(tank.gameObject);
+            fly.transform.rotation = tank.transform.rotation = Quaternion.Euler(0, 90, 0);
         });
         Frame(60);
+        Near(Vector3.forward, fly.transform.forward);
+        Near(Vector3.forward, tank.transform.forward);
         Assert.True(fly.moving.isPlaying);
         Assert.Equal(0.7f, fly.moving.volume);
         Frame(135);

@@ -325,6 +325,8 @@ public class PlayerControl : NetworkBehaviour {
         if(!isLocalPlayer)
             return;
         RaycastHit hit = shootRay();
+        if(hit.collider == null)
+            return;
         Vector3 location = hit.point;
 		CustomEventManager.current.onMoveHerePing(true, location);
     }
@@ -339,6 +341,8 @@ public class PlayerControl : NetworkBehaviour {
         if(!isLocalPlayer)
             return;
         RaycastHit hit = shootRay();
+        if(hit.collider == null)
+            return;
         Vector3 location = hit.point;
 		CustomEventManager.current.onFreezeThisPing(true, location);
     }
@@ -347,6 +351,8 @@ public class PlayerControl : NetworkBehaviour {
         if(!isLocalPlayer)
             return;
         RaycastHit hit = shootRay();
+        if(hit.collider == null)
+            return;
         Vector3 location = hit.point;
 		CustomEventManager.current.onLookHerePing(true, location);
     }

@@ -1,10 +1,12 @@
 using Mirror;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 public class GoalPoint : NetworkBehaviour
 {
     private int numberCompleted;
+    private readonly HashSet<GameObject> completedPlayers = new HashSet<GameObject>();
     private NetworkManager manager;
     [Scene]
     public string nextScene;
@@ -19,6 +21,12 @@ public class GoalPoint : NetworkBehaviour
     private void OnTriggerEnter(Collider other) 
     {
         if (isClientOnly)
+        {
+            return;
+        }
+
+        // Each player counts once, and only players count
+        if (other.GetComponent<PlayerControl>() == null || !completedPlayers.Add(other.gameObject))
         {
             return;
         }

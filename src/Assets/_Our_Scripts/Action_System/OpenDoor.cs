@@ -21,7 +21,7 @@ public class OpenDoor : ObjectAction
     {
         doorCollider = GetComponent<BoxCollider>();
         if (!isClient) { return; }
-        if(active){ activate(); }
+        if(active){ open(); }
     }
 
 

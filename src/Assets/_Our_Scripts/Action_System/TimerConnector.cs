@@ -36,14 +36,14 @@ public class TimerConnector : Connector
 
     public override void activate()
     {
-        if (del == null || del == activate) { action.activate(); }
+        if (del == null || del == action.activate) { action.activate(); }
         del = action.unactivate;
         counter = 0;
     }
 
     public override void unactivate()
     {
-        if (del == null || del == unactivate) { action.unactivate(); }
+        if (del == null || del == action.unactivate) { action.unactivate(); }
         del = action.activate;
         counter = 0;
     }

@@ -24,12 +24,15 @@ public class TeleporterSetup : ObjectAction
         AnimationEvent ae = new AnimationEvent();
         ae.functionName = "spinListener";
         ae.time = spinClip.length;
-        spinClip.AddEvent(ae);
+        // Clips are shared assets: add the event only once
+        if (!System.Array.Exists(spinClip.events, e => e.functionName == "spinListener"))
+            spinClip.AddEvent(ae);
 
         ae = new AnimationEvent();
         ae.functionName = "endListener";
         ae.time = dropClip.length;
-        dropClip.AddEvent(ae);
+        if (!System.Array.Exists(dropClip.events, e => e.functionName == "endListener"))
+            dropClip.AddEvent(ae);
 
         spins = 0;
     }

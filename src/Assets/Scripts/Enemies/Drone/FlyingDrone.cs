@@ -106,7 +106,7 @@ public class FlyingDrone : NetworkBehaviour, Freezable
                     {
                         delaying = true;
                         timeDelaying = 0;
-                        rotationRate = (transform.rotation.eulerAngles.y - Quaternion.LookRotation(waypoints[nextWaypointGoal].position - transform.position).eulerAngles.y) / delayAtWaypointSecs[nextWaypointGoal];
+                        rotationRate = (Quaternion.LookRotation(waypoints[nextWaypointGoal].position - transform.position).eulerAngles.y - transform.rotation.eulerAngles.y) / delayAtWaypointSecs[currentWaypointGoal];
                         return;
                     }
                     else

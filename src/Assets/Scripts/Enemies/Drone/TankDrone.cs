@@ -102,7 +102,7 @@ public class TankDrone : NetworkBehaviour, Freezable
                     PlayStopMoving();
                     delaying = true;
                     timeDelaying = 0;
-                    rotationRate = (transform.rotation.eulerAngles.y - Quaternion.LookRotation(waypoints[nextWaypointGoal].position - transform.position).eulerAngles.y) / delayAtWaypointSecs[nextWaypointGoal];
+                    rotationRate = (Quaternion.LookRotation(waypoints[nextWaypointGoal].position - transform.position).eulerAngles.y - transform.rotation.eulerAngles.y) / delayAtWaypointSecs[currentWaypointGoal];
                 }
                 else
                 {
