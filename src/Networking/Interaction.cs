@@ -77,8 +77,6 @@ public class Interaction : NetworkBehaviour
 
     [Command]
     private void CmdDrop(){
-        Vector3 position = heldItemID.transform.position;
-
         heldItemID.RemoveClientAuthority();
         heldItemID = null;
     }
