@@ -24,7 +24,7 @@ public class MechanismTests
         Assert.Same(sound, door.GetComponent<AudioSource>().oneShots[^1]);
     }
 
-    // J5: each button type works its door through a Connector; the door's hook animates, sounds and sets its collider.
+    // Each button type works its door through a Connector; the door's hook animates, sounds and sets its collider.
     [Fact]
     public void ButtonsWorkDoorsThroughConnectors()
     {
@@ -64,7 +64,7 @@ public class MechanismTests
         Assert.False(door.active);
     }
 
-    // J6: a crate dropped on the plate activates the connection, taken off it unactivates it.
+    // A crate dropped on the plate activates the connection, taken off it unactivates it.
     [Fact]
     public void PressurePlateFollowsWhatStandsOnIt()
     {
@@ -95,7 +95,7 @@ public class MechanismTests
         Assert.True(plate.stepOff.isPlaying);
     }
 
-    // J7: a timed connection runs the action and undoes it after durationSecs, ticking meanwhile.
+    // A timed connection runs the action and undoes it after durationSecs, ticking meanwhile.
     [Fact]
     public void TimerConnectorUndoesItsActionAfterItsDuration()
     {
@@ -128,7 +128,7 @@ public class MechanismTests
         Assert.True(door.active);
     }
 
-    // J8: AND fires at its requirement and unfires below it, OR at the first and back at none; a splitter passes all on.
+    // AND fires at its requirement and unfires below it, OR at the first and back at none; a splitter passes all on.
     [Fact]
     public void LogicGatesCountTheirInputs()
     {
@@ -195,7 +195,7 @@ public class MechanismTests
         return tele;
     }
 
-    // J9: a sender spins up numSpins times and changes scene; a receiver, sharing its clips, spins down and calls endListener.
+    // A sender spins up numSpins times and changes scene; a receiver, sharing its clips, spins down and calls endListener.
     [Fact]
     public void TeleportersSpinAndSendPlayersOn()
     {
@@ -220,7 +220,7 @@ public class MechanismTests
         Assert.Equal("Level2", SceneManager.GetActiveScene().name);
     }
 
-    // J10: waypoint to waypoint and back, waiting at each and raising the delay event; frozen it stops; it carries a crate.
+    // Waypoint to waypoint and back, waiting at each and raising the delay event; frozen it stops; it carries a crate.
     [Fact]
     public void PlatformsRunTheirWaypointsAndCarry()
     {

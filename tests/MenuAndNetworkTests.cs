@@ -25,7 +25,7 @@ public class MenuAndNetworkTests
             Assert.Equal(Flat(value), Flat(back));
     }
 
-    // J19: InitReadWriters has registered every reader and writer before the first scene.
+    // InitReadWriters has registered every reader and writer before the first scene.
     [Fact]
     public void EveryRegisteredTypeRoundTrips()
     {
@@ -63,7 +63,7 @@ public class MenuAndNetworkTests
         Assert.Equal((door.GetComponent<NetworkIdentity>().netId, 0), (syncVar.netId, syncVar.componentIndex));
     }
 
-    // J18: Start loads the next scene of the build list, Quit quits.
+    // Start loads the next scene of the build list, Quit quits.
     [Fact]
     public void MainMenuStartsAndQuits()
     {
@@ -77,7 +77,7 @@ public class MenuAndNetworkTests
         Assert.False(Engine.running);
     }
 
-    // J18: settings open and close; save stores the volumes and each VolumeHandler of that type follows.
+    // Settings open and close; save stores the volumes and each VolumeHandler of that type follows.
     [Fact]
     public void EscapeMenuSavesVolumes()
     {

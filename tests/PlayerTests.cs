@@ -14,7 +14,7 @@ public class PlayerTests
 {
     static string Text() => GameObject.FindGameObjectWithTag("UIManager").GetComponent<TMP_Text>().text;
 
-    // J1: players spawn at SpawnPoint and SpawnPoint2, record their spawn, and spawn again after a scene change.
+    // Players spawn at SpawnPoint and SpawnPoint2, record their spawn, and spawn again after a scene change.
     [Fact]
     public void HostSpawnsPlayersAndRespawnsThemInTheNextScene()
     {
@@ -37,7 +37,7 @@ public class PlayerTests
         Assert.Equal(2, NetworkManager.singleton.numPlayers);
     }
 
-    // J2: move, look, sprint, jump and the cursor lock, for the local player only.
+    // Move, look, sprint, jump and the cursor lock, for the local player only.
     [Fact]
     public void LocalPlayerWalksLooksSprintsAndJumps()
     {
@@ -83,7 +83,7 @@ public class PlayerTests
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
     }
 
-    // J3: a shot freezes its target, the next shot thaws it and freezes the new one, Unfreeze thaws; a miss logs "null".
+    // A shot freezes its target, the next shot thaws it and freezes the new one, Unfreeze thaws; a miss logs "null".
     [Fact]
     public void FreezeGunFreezesOneTargetAtATime()
     {
@@ -111,7 +111,7 @@ public class PlayerTests
         Assert.Equal(2, p.GetComponent<AudioSource>().oneShots.Count);
     }
 
-    // J4: the interaction text, picking up and dropping a crate, activating an action, and a wall that blocks.
+    // The interaction text, picking up and dropping a crate, activating an action, and a wall that blocks.
     [Fact]
     public void PlayerPicksUpDropsAndActivates()
     {
@@ -163,7 +163,7 @@ public class PlayerTests
         Assert.False(p.GetComponent<Interaction>().isHoldingItem);
     }
 
-    // J12: each ping shows its own marker 2 above the aimed point (or the player) and hides the player's others.
+    // Each ping shows its own marker 2 above the aimed point (or the player) and hides the player's others.
     [Fact]
     public void PingsMoveTheirMarkers()
     {
@@ -203,7 +203,7 @@ public class PlayerTests
         Assert.False(move.enabled);
     }
 
-    // J17: the goal waits for every player before the next scene; the death plane respawns players and removes the rest.
+    // The goal waits for every player before the next scene; the death plane respawns players and removes the rest.
     [Fact]
     public void GoalWaitsForAllPlayersAndDeathPlaneRespawns()
     {
@@ -247,7 +247,7 @@ public class PlayerTests
         Assert.Equal(2, NetworkManager.singleton.numPlayers);
     }
 
-    // J18: the menu input opens and closes the escape menu, except in the MainMenu scene; Return to menu while hosting.
+    // The menu input opens and closes the escape menu, except in the MainMenu scene; Return to menu while hosting.
     [Fact]
     public void MenuInputTogglesTheEscapeMenuOutsideTheMainMenu()
     {

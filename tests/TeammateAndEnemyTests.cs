@@ -23,7 +23,7 @@ public class TeammateAndEnemyTests
         return mate;
     }
 
-    // J11: it follows the player every 2 s, goes where pinged, freezes what it is pinged at, and follows again.
+    // The teammate follows the player every 2 s, goes where pinged, freezes what it is pinged at, and follows again.
     [Fact]
     public void TeammateAnswersPings()
     {
@@ -56,7 +56,7 @@ public class TeammateAndEnemyTests
         Near(new Vector3(0, 1, 0), mate.transform.position);
     }
 
-    // J11: from a PlatformTrigger it boards each listed platform at its get-on waypoint and leaves the last for the goal.
+    // From a PlatformTrigger it boards each listed platform at its get-on waypoint and leaves the last for the goal.
     [Fact]
     public void TeammateRidesPlatformsToTheGoal()
     {
@@ -92,7 +92,7 @@ public class TeammateAndEnemyTests
         Near(goal.transform.position, mate.transform.position);
     }
 
-    // J13: camera targets keep their offset from the player, turned to the camera's bearing on the player.
+    // Camera targets keep their offset from the player, turned to the camera's bearing on the player.
     [Fact]
     public void CameraTargetsTurnWithTheCamera()
     {
@@ -133,7 +133,7 @@ public class TeammateAndEnemyTests
         return sight;
     }
 
-    // J14: an enemy sees a player in its cone and range, not through a wall or behind itself; it sounds, lasers it
+    // An enemy sees a player in its cone and range, not through a wall or behind itself; it sounds, lasers it
     // and after timeToShoot sends it back to spawn; frozen (when freezable) its laser, particles and light go off.
     [Fact]
     public void EnemySeesShootsAndFreezes()
@@ -177,7 +177,7 @@ public class TeammateAndEnemyTests
         Assert.True(laser.enabled && sight.visionParticles.isPlaying && sight.spotLight.enabled);
     }
 
-    // J15: drones patrol their waypoints back and forth, turning while they wait; frozen they stop, the flying one falls.
+    // Drones patrol their waypoints back and forth, turning while they wait; frozen they stop, the flying one falls.
     [Fact]
     public void DronesPatrolAndFreeze()
     {
@@ -222,7 +222,7 @@ public class TeammateAndEnemyTests
         Assert.True(tank.transform.position.z < stopped.z - 1);
     }
 
-    // J16: the turret turns toward "Player" while it is in the detection cone and not in the shooting cone.
+    // The turret turns toward "Player" while it is in the detection cone and not in the shooting cone.
     [Fact]
     public void TurretTurnsOnlyWhileDetecting()
     {
