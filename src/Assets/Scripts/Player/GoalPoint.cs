@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 
 public class GoalPoint : NetworkBehaviour
 {
-    private int numberCompleted;
     private readonly HashSet<GameObject> completedPlayers = new HashSet<GameObject>();
     private NetworkManager manager;
     [Scene]
@@ -15,7 +14,6 @@ public class GoalPoint : NetworkBehaviour
     void Start()
     {
         manager = FindObjectOfType<NetworkManager>();
-        numberCompleted = 0;
     }
 
     private void OnTriggerEnter(Collider other) 
@@ -31,9 +29,7 @@ public class GoalPoint : NetworkBehaviour
             return;
         }
 
-        numberCompleted++;
-
-        if (numberCompleted >= manager.numPlayers)
+        if (completedPlayers.Count >= manager.numPlayers)
         {
             manager.ServerChangeScene(nextScene);
         } 
